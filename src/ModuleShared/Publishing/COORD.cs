@@ -1,0 +1,13 @@
+namespace ModuleShared;
+
+internal struct COORD
+{
+    public short X;
+    public short Y;
+
+    public COORD(short x, short y)
+    {
+        X = x;
+        Y = y;
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+
+namespace ModuleShared
+{
+    /// <summary>
+    /// Marks a method as eligible for automatic running on a schedule.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class ScheduleableTask : Attribute
+    {
+        public string Description { get; private set; }
+        public string DisplayFormat { get; private set; }
+
+        /// <summary>
+        /// Marks a method as being runnable on a schedule
+        /// </summary>
+        /// <param name="Description">Friendly name of this method</param>
+        public ScheduleableTask(string Description = "")
+        {
+            this.Description = Description;
+        }
+
+        /// <summary>
+        /// Marks a method as being runnable on a schedule
+        /// </summary>
+        /// <param name="Description">Friendly name of this method</param>
+        public ScheduleableTask(string Description, string DisplayFormat = null)
+        {
+            this.Description = Description;
+            this.DisplayFormat = DisplayFormat;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace ModuleShared
+{
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Class)]
+    public sealed class RequiresAdminAccessAttribute: Attribute
+    {
+    }
+}
