@@ -24,4 +24,6 @@ namespace ModuleShared
     internal delegate IDictionary<string, string> DictionarySelectionSource(object context, IApplicationWrapper app);
 
     internal delegate IEnumerable<string> EnumerableSelectionSource(object context, IApplicationWrapper app);
+
+    internal delegate List<string> ListSelectionSource(object context, IApplicationWrapper app);
 }

@@ -14,7 +14,7 @@ namespace ModuleShared
         };
         [JsonIgnore]
         public static string Mirror { get; set; } = "";
-        private static readonly string BestMirrorURI = @"https://best-mirror.example";
+        public static string BestMirrorURI { get; set; } = @"https://best-mirror.example";
         [JsonProperty("lastUpdated")]
         public DateTime LastUpdated { get; set; }
 

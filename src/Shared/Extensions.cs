@@ -33,6 +33,29 @@ namespace ModuleShared
 		public static void UnwrapTask(this Task task) { task.GetAwaiter().GetResult(); }
 
 
+		public static TValue ValueOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> dict, TKey key, TValue defaultValue = default)
+		{
+			return dict.TryGetValue(key, out TValue value) ? value : defaultValue;
+		}
+
+		public static void AddIfNotSet<TKey, TValue>(this IDictionary<TKey, TValue> dict, TKey key, TValue value)
+		{
+			if (!dict.ContainsKey(key))
+				dict.Add(key, value);
+		}
+
+		public static void AddRange<TKey, TValue>(this IDictionary<TKey, TValue> dict, IEnumerable<KeyValuePair<TKey, TValue>> pairs)
+		{
+			foreach (var pair in pairs)
+				dict[pair.Key] = pair.Value;
+		}
+
+		public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+		{
+			foreach (T item in source)
+				action(item);
+		}
+
 		public static void AddEnvirionmentVariable(this System.Diagnostics.ProcessStartInfo info, string key, string value)
 		{
 			info.EnvironmentVariables[key] = value;

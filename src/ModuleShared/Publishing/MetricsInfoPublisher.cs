@@ -90,7 +90,7 @@ public class MetricsInfoPublisher
             var cpuColour = "#239B2D";
             var cpuColour2 = "#239B2D";
             var cpuColour3 = "#FFF";
-            if (platform.CPUInfo.ModelName.Contains("Ryzen", StringComparison.OrdinalIgnoreCase))
+            if (platform.CPUInfo.ModelName?.Contains("Ryzen", StringComparison.OrdinalIgnoreCase) == true)
             {
                 // Highlight Ryzen CPU's.
                 cpuColour = "#A8221A";

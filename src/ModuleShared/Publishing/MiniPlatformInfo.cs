@@ -5,7 +5,7 @@ namespace ModuleShared;
 
 public class MiniPlatformInfo : IPlatformInfo
 {
-    private static bool RunningInMono { get; } = Type.GetType("Mono.Runtime") != null;
+    private static bool RunningInMono => AMPProcess.RunningInMono;
     public SupportedOS OS { get; } = GetOS();
     public ProcessorInfo CPUInfo { get; }
     public Architecture SystemType { get; } = GetArch();
@@ -50,7 +50,7 @@ public class MiniPlatformInfo : IPlatformInfo
                 var path = Utilities.GetEnvPathContaining("arch");
                 if (path != null)
                 {
-                    arch = Utilities.GetUtilityOutput(path);
+                    arch = Utilities.GetUtilityOutput(path).Trim();
                 }
                 if (string.IsNullOrEmpty(arch) && File.Exists("/proc/cpuinfo"))
                 {

@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace ModuleShared
+{
+    public interface IPermissionsAttribute
+    {
+        IEnumerable<Type> EnumTypes { get; }
+        IEnumerable<string> Nodes { get; }
+    }
+}

@@ -1,0 +1,9 @@
+// ReSharper disable once CheckNamespace
+namespace ModuleShared;
+
+public enum PortProtocol
+{
+    TCP,
+    UDP,
+    Both
+}

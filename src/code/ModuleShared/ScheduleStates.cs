@@ -1,0 +1,12 @@
+namespace ModuleShared
+{
+    public enum ScheduleEnabledState
+    {
+        Enabled,
+        Disabled
+    }
+
+    public enum ScheduleErrorBehaviour
+    {
+    }
+}
