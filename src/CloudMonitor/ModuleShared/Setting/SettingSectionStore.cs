@@ -135,6 +135,9 @@ namespace ModuleShared
 
 				String tag = String.IsNullOrEmpty(info.Tag) ? f.Name : info.Tag;
 
+				if (taggedFields.ContainsKey(tag))
+					throw new InvalidOperationException("Duplicate tag from WebSetting attribute '" + tag + "' seen on " + f.Name + " in " + f.DeclaringType.Name);
+
 				taggedFields.Add(tag, f);
 			}
 
