@@ -206,7 +206,7 @@ namespace ModuleShared
             Console.WriteLine(Prompt);
             Console.Write(">");
 
-            (int x, int y) cursorPos = (Console.CursorLeft, OS == SupportedOS.Windows ? Console.CursorTop : Console.CursorTop - 1);
+            (int x, int y) cursorPos = (Console.CursorLeft, OS == SupportedOS.Windows ? Console.CursorTop : Math.Max(Console.CursorTop - 1, 0));
 
             val = Console.ReadLine();
 
