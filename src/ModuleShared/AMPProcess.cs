@@ -79,7 +79,7 @@ namespace ModuleShared
                 if (line == null)
                     return 0;
 
-                return (int)(long.Parse(line.Split(' ', StringSplitOptions.RemoveEmptyEntries)[1]) / 1024);
+                return (int)(long.Parse(line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries)[1]) / 1024);
             }
         }
     }

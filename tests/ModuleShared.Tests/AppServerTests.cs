@@ -67,7 +67,7 @@ namespace ModuleShared.Tests
                 Assert.True(server.GetRAMUsage() > 0);
                 Assert.True(server.GetPhysicalRAMUsage() >= 16);
                 string swap = File.ReadLines($"/proc/{busy.Id}/status").First(l => l.StartsWith("VmSwap:"));
-                Assert.Equal(long.Parse(swap.Split(' ', StringSplitOptions.RemoveEmptyEntries)[1]) / 1024, server.GetSwapUsage());
+                Assert.Equal(long.Parse(swap.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries)[1]) / 1024, server.GetSwapUsage());
                 Assert.Equal(busy.StartTime.ToUniversalTime(), server.StartTime);
                 Assert.InRange(server.Uptime, TimeSpan.FromMilliseconds(400), TimeSpan.FromSeconds(30));
 
