@@ -129,7 +129,7 @@ namespace ModuleShared
 
                 Task write = destination.WriteAsync(currentGive, 0, give);
 
-                if (give == bufferSize)
+                if (give > 0)
                 {
                     Task<int> read = source.ReadAsync(currentTake, 0, bufferSize);
 

@@ -105,7 +105,7 @@ namespace ModuleShared
         /// <param name="original"></param>
         /// <returns></returns>
         public static string StripANSI(this string original)
-            => original.RegexReplace(@"\e\[(\d+;)*(\d+)?[ABCDHJKfmsu]|\e\[?[?\>\=\da-z]+", string.Empty);
+            => original.RegexReplace(@"\e\[(\d+;)*(\d+)?[ABCDHJKfmsu]|\e\[[?\>\=\d;]*[a-z]|\e[?\>\=\d]", string.Empty);
 
         /// <summary>
         /// Convert the string to a bool; will try booleannish things first ("yes" == "on" == "true" == "y" => true, "no" == "off" == "false" == "n" => false)
@@ -162,7 +162,7 @@ namespace ModuleShared
 
             object value = null;
 
-            if (intoType.IsGenericType) // test for generic types, they need to do this
+            if (intoType.IsGenericType || intoType.IsArray) // test for generic types, they need to do this
             {
                 try
                 {
@@ -246,7 +246,7 @@ namespace ModuleShared
                     if (isEnum)
                     {
                         // In case the enum is specified by int
-                        if ("$\\d+^".IsMatch(source))
+                        if (source.IsMatch("^\\d+$"))
                         {
                             value = Convert.ChangeType(source, innerType);
                             value = Enum.ToObject(intoType, value);

@@ -13,8 +13,17 @@ namespace ModuleShared.Tests
 {
     public enum SmallCode : byte { Ok = 7 }
 
+    public enum Grade { A, D }
+
     public class UtilityTests
     {
+        private class TrickleStream : MemoryStream
+        {
+            public TrickleStream(byte[] data) : base(data) { }
+
+            public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, 100));
+        }
+
         [Fact]
         public void StringsCoerceIntoTypes()
         {
@@ -32,6 +41,8 @@ namespace ModuleShared.Tests
             Assert.Equal(new Uri("https://example.org/a"), "https://example.org/a".CoerceInto<Uri>());
             Assert.Equal(IPAddress.Parse("10.0.0.1"), "10.0.0.1".CoerceInto<IPAddress>());
             Assert.Equal(new List<int> { 1, 2 }, "[1,2]".CoerceInto<List<int>>());
+            Assert.Equal(Grade.D, "d".CoerceInto<Grade>());
+            Assert.Equal(new[] { 1, 2, 3 }, "[1,2,3]".CoerceInto<int[]>());
             Assert.Throws<ArgumentException>(() => "not-a-guid".CoerceInto<Guid>());
 
             Assert.All(new[] { "on", "YES", "true", "1", "y" }, v => Assert.True(v.GetBool()));
@@ -39,6 +50,8 @@ namespace ModuleShared.Tests
             Assert.Equal("Game Player Name", "GamePlayerName".DeCamelCase());
             Assert.Equal("IP Address", "IPAddress".DeCamelCase());
             Assert.Equal("red text", "\u001b[31mred\u001b[0m text".StripANSI());
+            Assert.Equal("hidden cursor back", "\u001b[?25lhidden cursor back".StripANSI());
+            Assert.Equal("keypad mode", "\u001b=keypad mode".StripANSI());
         }
 
         [Fact]
@@ -75,6 +88,9 @@ namespace ModuleShared.Tests
             MemoryStream empty = new MemoryStream();
             new MemoryStream().CopyToDoubleBuffered(empty, 64);
             Assert.Equal(0, empty.Length);
+            MemoryStream trickled = new MemoryStream();
+            new TrickleStream(data).CopyToDoubleBuffered(trickled, 640);
+            Assert.Equal(data, trickled.ToArray());
         }
 
         [Fact]
