@@ -100,7 +100,8 @@ namespace ModuleShared.Tests
             Assert.Equal("2 weeks, 1 days", new SimpleTimespan { Days = 15 }.ApproximateString());
             Assert.Equal("3 days, 1 hour", new SimpleTimespan { Days = 3, Hours = 1 }.ApproximateString());
             Assert.Equal("5 hours, 2 minutes", new SimpleTimespan { Hours = 5, Minutes = 2 }.ApproximateString());
-            Assert.Equal("1 minute", new SimpleTimespan { Hours = 1, Minutes = 1 }.ApproximateString());
+            Assert.Equal("29 hours, 0 minute", new SimpleTimespan { Days = 1, Hours = 5 }.ApproximateString());
+            Assert.Equal("90 minutes", new SimpleTimespan { Hours = 1, Minutes = 30 }.ApproximateString());
 
             SimpleTimespanJsonConverter converter = new SimpleTimespanJsonConverter();
             Assert.Equal("\"1:02:03:04\"", JsonConvert.SerializeObject(span, converter));

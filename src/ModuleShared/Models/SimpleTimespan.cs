@@ -56,6 +56,8 @@ public class SimpleTimespan : IEquatable<SimpleTimespan>
     {
         var weeks = Days / 7;
         var days = Days % 7;
+        var hours = Days * 24 + Hours;
+        var minutes = hours * 60 + Minutes;
         if (Days > 13)
         {
             return $"{weeks} week{(weeks > 1 ? "s" : "" )}, {days} days";
@@ -64,11 +66,11 @@ public class SimpleTimespan : IEquatable<SimpleTimespan>
         {
             return $"{Days} days, {Hours} hour{(Hours > 1 ? "s" : "" )}";
         }
-        if (Hours >= 2)
+        if (hours >= 2)
         {
-            return $"{Hours} hours, {Minutes} minute{(Minutes > 1 ? "s" : "" )}";
+            return $"{hours} hours, {Minutes} minute{(Minutes > 1 ? "s" : "" )}";
         }
-        return $"{Minutes} minute{(Minutes > 1 ? "s" : "" )}";
+        return $"{minutes} minute{(minutes > 1 ? "s" : "" )}";
     }
 
     public static bool operator==(SimpleTimespan left, SimpleTimespan right)
