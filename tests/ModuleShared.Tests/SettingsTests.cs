@@ -103,6 +103,9 @@ namespace ModuleShared.Tests
             Assert.Equal("ServerName", args.SettingName);
             Assert.Equal("My Server", args.NewValue);
             Assert.Equal("Server Name", args.SettingInfo.Name);
+            Assert.Equal("ModuleShared.Tests.GameSettings.PvP", SettingStore.GetSettingNodeName(() => store.Game.PvP));
+            SettingModifiedEventArgs enumArgs = new SettingModifiedEventArgs(() => store.Game.Difficulty);
+            Assert.Equal(("ModuleShared.Tests.GameSettings.Difficulty", "Difficulty", Difficulty.Hard), (enumArgs.NodeName, enumArgs.SettingName, enumArgs.NewValue));
 
             SettingModifiedEventArgs seen = null;
             store.SettingModified += (s, e) => seen = e;

@@ -46,7 +46,7 @@ namespace ModuleShared
         {
             System.Linq.Expressions.MemberExpression memberExpression;
 
-            memberExpression = expr.Body as System.Linq.Expressions.MemberExpression;
+            memberExpression = (expr.Body as System.Linq.Expressions.UnaryExpression)?.Operand as System.Linq.Expressions.MemberExpression ?? expr.Body as System.Linq.Expressions.MemberExpression;
 
             if (memberExpression == null)
                 return;
