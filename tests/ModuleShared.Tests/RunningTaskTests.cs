@@ -39,6 +39,12 @@ namespace ModuleShared.Tests
             Assert.False(failing.Status);
             Assert.Equal("Archive missing", failing.StateMessage);
             Assert.Equal(TaskState.Failed, failing.State);
+
+            RunningTask timing = manager.CreateTask("Query");
+            Task<TaskState> timedOut = timing.WaitForCompletionAsync(5000);
+            timing.End(TaskState.TimedOut);
+            Assert.Equal(TaskState.TimedOut, await timedOut);
+            Assert.Equal(TaskState.TimedOut, await timing.WaitForCompletionAsync(5000));
         }
 
         [Fact]

@@ -241,7 +241,7 @@ namespace ModuleShared
 		{
 			TaskState state = State;
 
-			if (state == TaskState.Finished || state == TaskState.Failed || state == TaskState.Cancelled || state == TaskState.UserActionRequired)
+			if (state == TaskState.Finished || state == TaskState.Failed || state == TaskState.Cancelled || state == TaskState.UserActionRequired || state == TaskState.TimedOut)
 				return System.Threading.Tasks.Task.FromResult(State);
 
 			var tcs = new System.Threading.Tasks.TaskCompletionSource<TaskState>();
@@ -257,7 +257,7 @@ namespace ModuleShared
 			{
 				state = e.NewState;
 
-				if (state == TaskState.Finished || state == TaskState.Failed || state == TaskState.Cancelled || state == TaskState.UserActionRequired)
+				if (state == TaskState.Finished || state == TaskState.Failed || state == TaskState.Cancelled || state == TaskState.UserActionRequired || state == TaskState.TimedOut)
 				{
 					StateChanged -= disp;
 					tcs.TrySetResult(e.NewState);
