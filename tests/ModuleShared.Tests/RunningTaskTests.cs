@@ -34,6 +34,14 @@ namespace ModuleShared.Tests
             Assert.Equal(TaskState.Finished, await asyncCompletion);
             Assert.Equal(TaskState.Finished, await asyncTask.WaitForCompletionAsync());
 
+            RunningTask throwing = manager.CreateTask("Import");
+            throwing.Run(t => throw new InvalidOperationException("Bad file"));
+            Assert.Equal(TaskState.Failed, await throwing.WaitForCompletionAsync(5000));
+            Assert.Equal("Bad file", throwing.StateMessage);
+            RunningTask faulting = manager.CreateTask("Sync");
+            faulting.RunAsync(async t => { await Task.Yield(); throw new InvalidOperationException("Lost connection"); });
+            Assert.Equal(TaskState.Failed, await faulting.WaitForCompletionAsync(5000));
+
             RunningTask failing = manager.CreateTask("Restore");
             failing.End(TaskState.Failed, "Archive missing");
             Assert.False(failing.Status);

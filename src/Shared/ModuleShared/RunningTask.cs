@@ -259,19 +259,28 @@ namespace ModuleShared
 
 				if (state == TaskState.Finished || state == TaskState.Failed || state == TaskState.Cancelled || state == TaskState.UserActionRequired || state == TaskState.TimedOut)
 				{
-					StateChanged -= disp;
+					TaskEnded -= disp;
 					tcs.TrySetResult(e.NewState);
 				}
 			};
 
 			this.TaskEnded += disp;
+			disp(this, new TaskStateChangedEventArgs(state, State));
 			return tcs.Task;
 		}
 
 		public RunningTask Run(Action<RunningTask> value)
 		{
 			Task.Run(() => {
-				value.Invoke(this);
+				try
+				{
+					value.Invoke(this);
+				}
+				catch (Exception ex)
+				{
+					this.End(TaskState.Failed, ex.Message);
+					return;
+				}
 				this.End(TaskState.Finished);
 			});
 			return this;
@@ -280,7 +289,15 @@ namespace ModuleShared
 		public RunningTask RunAsync(Func<RunningTask, Task> value)
 		{
 			Task.Run(async () => {
-				await value.Invoke(this);
+				try
+				{
+					await value.Invoke(this);
+				}
+				catch (Exception ex)
+				{
+					this.End(TaskState.Failed, ex.Message);
+					return;
+				}
 				this.End(TaskState.Finished);
 			});
 			return this;
