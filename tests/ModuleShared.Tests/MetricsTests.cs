@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Xunit;
@@ -41,6 +42,7 @@ namespace ModuleShared.Tests
             server.State = ApplicationState.Ready;
             server.Users.AddRange(new[] { new SimpleUser(), new SimpleUser() });
             server.Metrics["TPS"] = new MetricInfo { RawValue = 19, MaxValue = 20 };
+            server.Metrics["Slots"] = new MetricInfo { RawValue = 8, MaxValue = 8 };
             TestInstance instance = new TestInstance();
 
             MetricsInfoPacket packet = await PublishOnce(server, instance, "shared key", "shared key");
@@ -51,9 +53,20 @@ namespace ModuleShared.Tests
             Assert.InRange(packet.Metrics["Memory Usage"].RawValue, 1, int.MaxValue);
             Assert.Equal((2, 8), (packet.Metrics["Active Users"].RawValue, packet.Metrics["Active Users"].MaxValue));
             Assert.Equal((19, 20), (packet.Metrics["TPS"].RawValue, packet.Metrics["TPS"].MaxValue));
+            Assert.Equal((95, 100), (packet.Metrics["TPS"].Percent, packet.Metrics["Slots"].Percent));
             Assert.InRange((server.Uptime - packet.Uptime.ToTimespan()).TotalSeconds, 0, 3);
 
             Assert.Null(await PublishOnce(server, instance, "shared key", "another key"));
+
+            int port = FreeUdpPort(), calls = 0;
+            MetricsInfoServer receiver = new MetricsInfoServer(port, NullLogger.Default, null);
+            receiver.MetricsReceived += (s, e) => { if (Interlocked.Increment(ref calls) == 1) throw new InvalidOperationException("Subscriber failed"); };
+            Assert.True(receiver.Init());
+            using UdpClient sender = new UdpClient();
+            byte[] bytes = packet.GetBytes("any key");
+            sender.Send(bytes, bytes.Length, "127.0.0.1", port);
+            sender.Send(bytes, bytes.Length, "127.0.0.1", port);
+            Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref calls) == 2, 1500));
         }
 
         [Fact]
@@ -74,6 +87,7 @@ namespace ModuleShared.Tests
             Assert.Null(MetricsInfoPacket.Parse(new byte[10], id => "key"));
 
             byte[] legacy = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(packet));
+            Assert.Null(MetricsInfoPacket.Parse(legacy, id => "key"));
             try
             {
                 MetricsInfoPacket.AllowLegacyPacketParsing = true;
@@ -83,7 +97,7 @@ namespace ModuleShared.Tests
             }
             finally
             {
-                MetricsInfoPacket.AllowLegacyPacketParsing = true;
+                MetricsInfoPacket.AllowLegacyPacketParsing = false;
             }
         }
 

@@ -12,7 +12,7 @@ public class MetricInfo : IEquatable<MetricInfo>
 {
     public int RawValue { get; set; }
     public int MaxValue { get; set; }
-    public int Percent => RawValue <= 0 || MaxValue <= RawValue ? 0 : (int)((float)RawValue / MaxValue * 100);
+    public int Percent => RawValue <= 0 || MaxValue <= 0 ? 0 : MaxValue <= RawValue ? 100 : (int)((float)RawValue / MaxValue * 100);
     public string Units { get; set; } = "";
     public string Color { get; set; }
     public string Color2 { get; set; }
@@ -55,7 +55,7 @@ public class MetricsInfoPacket : IEquatable<MetricsInfoPacket>
     public ApplicationState State { get; set; }
 
     // Allows packets without the HMAC header to be parsed as plain JSON
-    public static bool AllowLegacyPacketParsing = true;
+    public static bool AllowLegacyPacketParsing = false;
 
     private static readonly JsonSerializerSettings FormatterSettings = new()
     {
@@ -158,8 +158,7 @@ public class MetricsInfoPacket : IEquatable<MetricsInfoPacket>
         {
             foreach (var pair in Metrics)
             {
-                hashCode = (hashCode * 397) ^ pair.Key.GetHashCode();
-                hashCode = (hashCode * 397) ^ (pair.Value?.GetHashCode() ?? 0);
+                hashCode ^= HashCode.Combine(pair.Key, pair.Value);
             }
         }
 
@@ -185,7 +184,7 @@ public class MetricsInfoPacket : IEquatable<MetricsInfoPacket>
         }
 
         // Compare Metrics dictionaries
-        foreach (var kvp in Metrics)
+        foreach (var kvp in Metrics ?? new Dictionary<string, MetricInfo>())
         {
             if (!other.Metrics.TryGetValue(kvp.Key, out var otherValue) || !kvp.Value.Equals(otherValue))
             {

@@ -60,6 +60,7 @@ public class MetricsInfoPublisher
         {
             log.Error($"Failed to set up metrics publishing at udp://{host}:{port}");
             log.WriteException(ex);
+            client?.Dispose();
             return false;
         }
     }

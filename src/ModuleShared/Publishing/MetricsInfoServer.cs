@@ -34,8 +34,10 @@ public class MetricsInfoServer
             log.Info($"Metrics server started OK on port {port}");
             return true;
         }
-        catch
+        catch (Exception ex)
         {
+            log.WriteException(ex);
+            client?.Dispose();
             return false;
         }
     }
@@ -44,11 +46,19 @@ public class MetricsInfoServer
     {
         while (!token.IsCancellationRequested)
         {
-            var result = await client.ReceiveAsync();
-            var packet = MetricsInfoPacket.Parse(result.Buffer, keySource);
-            if (packet != null)
+            try
             {
-                MetricsReceived?.Invoke(this, new EventArgs<MetricsInfoPacket>(packet));
+                var result = await client.ReceiveAsync();
+                var packet = MetricsInfoPacket.Parse(result.Buffer, keySource);
+                if (packet != null)
+                {
+                    MetricsReceived?.Invoke(this, new EventArgs<MetricsInfoPacket>(packet));
+                }
+            }
+            catch (Exception ex)
+            {
+                log.Debug("Exception receiving server metrics.");
+                log.WriteException(ex);
             }
         }
     }
