@@ -239,10 +239,11 @@ namespace ModuleShared
                 if (waitForState.Contains(e.NextState))
                 {
                     StateChanged -= stateHandler;
-                    tcs.SetResult(e.NextState);
+                    tcs.TrySetResult(e.NextState);
                 }
             };
             StateChanged += stateHandler;
+            stateHandler(this, new ApplicationStateChangeEventArgs(State, State));
 
             return tcs.Task;
         }

@@ -70,12 +70,17 @@ namespace ModuleShared
 				try
 				{
 					zip.ExtractAll(path, existingFileAction);
-					zip.ZipErrorAction = originalAction;
 					task?.End();
 				}
 				catch
 				{
 					task?.End(TaskState.Failed, "Error extracting archive");
+					if (task == null)
+						throw;
+				}
+				finally
+				{
+					zip.ZipErrorAction = originalAction;
 				}
 			});
 		}
@@ -266,7 +271,7 @@ namespace ModuleShared
 				result.AppendLine();
 				offset += read;
 			}
-			while (read == 16);
+			while (read == 16 && stream.Position < stream.Length);
 
 			return result.ToString();
 		}
@@ -334,6 +339,7 @@ namespace ModuleShared
 					Utilities.DefaultLogger.WriteException(ex);
 				}
 
+				app.StateChanged -= handler;
 				if (app.State != ApplicationState.Stopped)
 					app.Kill();
 

@@ -187,6 +187,11 @@ namespace ModuleShared.Tests
                     await zip.ExtractAllAsync(Path.Combine(root, "broken"), task: failing);
                 Assert.Equal(TaskState.Failed, failing.State);
                 Assert.Equal("Error extracting archive", failing.StateMessage);
+                using (ZipFile zip = ZipFile.Read(zipPath))
+                {
+                    await Assert.ThrowsAnyAsync<ZipException>(() => zip.ExtractAllAsync(Path.Combine(root, "untracked")));
+                    Assert.Equal(ZipErrorAction.Throw, zip.ZipErrorAction);
+                }
             }
             finally
             {
