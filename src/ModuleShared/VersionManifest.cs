@@ -34,6 +34,7 @@ namespace ModuleShared
         }
 
         private static VersionManifest cachedManifest = null;
+        private static string cachedPlatform = null;
         private static DateTime lastCacheTime = DateTime.MinValue;
 
         public static async Task<VersionManifest> FetchAsync(string forPlatform = null)
@@ -62,7 +63,7 @@ namespace ModuleShared
 
         public static async Task<VersionManifest> GetCachedPlatformManifest(string forPlatform, bool ignoreCache = false, int maxAgeMinutes = 120)
         {
-            if (!ignoreCache && cachedManifest != null)
+            if (!ignoreCache && cachedManifest != null && cachedPlatform == forPlatform)
             {
                 if (DateTime.UtcNow.Subtract(lastCacheTime).TotalMinutes <= maxAgeMinutes)
                 {
@@ -73,6 +74,7 @@ namespace ModuleShared
             if (forPlatform != null)
             {
                 cachedManifest = versionManifest;
+                cachedPlatform = forPlatform;
                 lastCacheTime = DateTime.UtcNow;
             }
             return versionManifest;

@@ -63,6 +63,8 @@ namespace ModuleShared.Tests
 
                 File.WriteAllText(manifestPath, Manifest("2.6.2"));
                 Assert.Same(linux, await VersionManifest.GetCachedPlatformManifest("Linux"));
+                VersionManifest windows = await VersionManifest.GetCachedPlatformManifest("Windows");
+                Assert.Equal(new Version(2, 6, 0), Assert.Single(windows.Streams["Mainline"].Versions).Version);
                 VersionManifest refetched = await VersionManifest.GetCachedPlatformManifest("Linux", ignoreCache: true);
                 Assert.Equal(new Version(2, 6, 2), Assert.Single(refetched.Streams["Mainline"].Versions).Version);
 
