@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 
@@ -35,7 +36,7 @@ public class InMemoryCache<TKey, TValue> : IDisposable, ICacheProvider<TKey, TVa
                 return true;
             }
 
-            Invalidate(key);
+            _cache.TryRemove(new KeyValuePair<TKey, CacheItem>(key, cacheItem));
         }
         value = default;
         return false;
@@ -48,10 +49,10 @@ public class InMemoryCache<TKey, TValue> : IDisposable, ICacheProvider<TKey, TVa
 
     private void ScrubCache(object state)
     {
-        var expiredKeys = _cache.Where(kvp => kvp.Value.ExpirationTime <= DateTime.UtcNow).Select(kvp => kvp.Key).ToList();
-        foreach (var key in expiredKeys)
+        var expiredItems = _cache.Where(kvp => kvp.Value.ExpirationTime <= DateTime.UtcNow).ToList();
+        foreach (var item in expiredItems)
         {
-            Invalidate(key);
+            _cache.TryRemove(item);
         }
     }
 

@@ -20,9 +20,13 @@ namespace ModuleShared
             IntPtr extendedInfoPtr = Marshal.AllocHGlobal(length);
             Marshal.StructureToPtr(extendedInfo, extendedInfoPtr, false);
 
-            if (!NativeMethods.SetInformationJobObject(m_handle, JobObjectInfoType.ExtendedLimitInformation, extendedInfoPtr, (uint)length))
+            bool set = NativeMethods.SetInformationJobObject(m_handle, JobObjectInfoType.ExtendedLimitInformation, extendedInfoPtr, (uint)length);
+            int error = Marshal.GetLastWin32Error();
+            Marshal.FreeHGlobal(extendedInfoPtr);
+            if (!set)
             {
-                throw new Exception(string.Format("Unable to set information.  Error: {0}", Marshal.GetLastWin32Error()));
+                Close();
+                throw new Exception(string.Format("Unable to set information.  Error: {0}", error));
             }
         }
 

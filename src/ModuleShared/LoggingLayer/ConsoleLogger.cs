@@ -221,7 +221,7 @@ namespace ModuleShared
             if (Hidden)
             {
                 Console.SetCursorPosition(cursorPos.x, cursorPos.y);
-                Console.WriteLine(new string('*', val.Length));
+                Console.WriteLine(new string('*', val?.Length ?? 0));
             }
 
             Console.WriteLine();

@@ -13,7 +13,8 @@ namespace ModuleShared {
 			try {
 				string query = string.Format("SELECT ParentProcessId FROM Win32_Process WHERE ProcessId = {0}", ForProc.Id);
 				using (var searcher = new ManagementObjectSearcher("root\\CIMV2", query)) {
-					var results = searcher.Get().GetEnumerator();
+					using var collection = searcher.Get();
+					using var results = collection.GetEnumerator();
 					results.MoveNext();
 
 					return Process.GetProcessById((int) (uint) results.Current["ParentProcessId"]);
