@@ -1,11 +1,46 @@
 using System.Management;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System;
 
 namespace ModuleShared {
+	public static class Utilities {
+		public static ILogger DefaultLogger { get; set; } = new ConsoleLogger(MiniPlatformInfo.GetOS());
+
+		public static string GetUtilityOutput(string utility, string args = "") {
+			ProcessStartInfo psi = new ProcessStartInfo(utility, args) {
+				UseShellExecute = false,
+				RedirectStandardOutput = true,
+				CreateNoWindow = true
+			};
+
+			using (Process proc = Process.Start(psi)) {
+				string output = proc.StandardOutput.ReadToEnd();
+				proc.WaitForExit();
+				return output;
+			}
+		}
+
+		public static string GetEnvPathContaining(string name) {
+			string path = Environment.GetEnvironmentVariable("PATH") ?? "";
+
+			return path.Split(new[] { Path.PathSeparator }, StringSplitOptions.RemoveEmptyEntries)
+				.Select(dir => Path.Combine(dir, name))
+				.FirstOrDefault(File.Exists);
+		}
+
+		public static string CleanStacktrace(string stackTrace) {
+			if (stackTrace == null) {
+				return string.Empty;
+			}
+
+			return Regex.Replace(stackTrace, @" in .+?:line \d+", string.Empty);
+		}
+	}
+
 	public static partial class ProcessExtensions {
 		static readonly Regex parsePsRegex = new Regex(@"^\s*(\d+)\s+-?(.+?) ?(?:[: ]+(.+?))?$");
 
@@ -19,6 +54,15 @@ namespace ModuleShared {
 
 					return Process.GetProcessById((int) (uint) results.Current["ParentProcessId"]);
 				}
+			} catch {
+				return null;
+			}
+		}
+
+		static Process GetParent_Linux(Process ForProc) {
+			try {
+				string ppid = Utilities.GetUtilityOutput("ps", string.Format("-o ppid= -p {0}", ForProc.Id)).Trim();
+				return Process.GetProcessById(int.Parse(ppid));
 			} catch {
 				return null;
 			}
