@@ -94,16 +94,16 @@ namespace ModuleShared
 
                     break;
                 case 2:
-                    if (!int.TryParse(values[0], out var u))
+                    if (!int.TryParse(values[0], out var lower))
                         return false;
 
-                    if (!int.TryParse(values[1], out var l))
+                    if (!int.TryParse(values[1], out var upper))
                         return false;
 
-                    if (u > l)
+                    if (lower > upper)
                         return false;
 
-                    AddRange(u, l);
+                    AddRange(lower, upper);
                     break;
                 default:
                     return false;
@@ -127,16 +127,16 @@ namespace ModuleShared
                 switch (values.Length)
                 {
                     case 2:
-                        if (!int.TryParse(values[0], out var u))
+                        if (!int.TryParse(values[0], out var lower))
                             return false;
 
-                        if (!int.TryParse(values[1], out var l))
+                        if (!int.TryParse(values[1], out var upper))
                             return false;
 
-                        if (u > l)
+                        if (lower > upper)
                             return false;
 
-                        AddRange(u, l);
+                        AddRange(lower, upper);
                         break;
                     case 1:
                         if (!int.TryParse(values[0], out var n))
@@ -166,16 +166,16 @@ namespace ModuleShared
                 switch (values.Length)
                 {
                     case 2:
-                        if (!int.TryParse(values[0], out var u))
+                        if (!int.TryParse(values[0], out var lower))
                             return false;
 
-                        if (!int.TryParse(values[1], out var l))
+                        if (!int.TryParse(values[1], out var upper))
                             return false;
 
-                        if (u > l)
+                        if (lower > upper)
                             return false;
 
-                        RemoveRange(u, l);
+                        RemoveRange(lower, upper);
                         break;
                     case 1:
                         if (!int.TryParse(values[0], out var n))
