@@ -83,7 +83,7 @@ namespace ModuleShared
 
         public void Chat(string who, FormattableString message)
         {
-            Chat(who, (RawString)message.ToString());
+            Chat(who, message.ToString());
         }
 
         public void Debug(FormattableString message)
@@ -93,7 +93,7 @@ namespace ModuleShared
 
         public void Developer(FormattableString message)
         {
-            Developer((RawString)message.ToString());
+            Developer(message.ToString());
         }
 
         public void Error(FormattableString message)
@@ -123,7 +123,7 @@ namespace ModuleShared
 
         public void ConsoleOutput(FormattableString message)
         {
-            ConsoleOutput((RawString)message.ToString());
+            ConsoleOutput(message.ToString());
         }
 
         public string Query(string Prompt, string DefaultValue = "", bool Hidden = false)

@@ -5,7 +5,7 @@ namespace ModuleShared
 {
     public class Win32JobHandler : IDisposable
     {
-        private IntPtr m_handle = NativeMethods.CreateJobObject((object)IntPtr.Zero, null);
+        private IntPtr m_handle = NativeMethods.CreateJobObject(IntPtr.Zero, null);
         private bool m_disposed = false;
 
         public Win32JobHandler()

@@ -50,11 +50,11 @@ public class NullLogger : ILogger
 
     public void Activity(FormattableString message) => Activity((RawString)message);
 
-    public void Chat(string who, FormattableString message) => Chat(who, (RawString)message.ToString());
+    public void Chat(string who, FormattableString message) => Chat(who, message.ToString());
 
     public void Debug(FormattableString message) => Debug((RawString)message);
 
-    public void Developer(FormattableString message) => Developer((RawString)message.ToString());
+    public void Developer(FormattableString message) => Developer(message.ToString());
 
     public void Error(FormattableString message) => Error((RawString)message);
 
@@ -66,7 +66,7 @@ public class NullLogger : ILogger
 
     public void Fatal(FormattableString message) => Fatal((RawString)message);
 
-    public void ConsoleOutput(FormattableString message) => ConsoleOutput((RawString)message.ToString());
+    public void ConsoleOutput(FormattableString message) => ConsoleOutput(message.ToString());
 
     public string Query(string Prompt, string DefaultValue = "", bool Hidden = false) => "";
 
